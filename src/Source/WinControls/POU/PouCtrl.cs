@@ -333,6 +333,7 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls
 
             dgv.ClearSelection();
             DrawToBitmap(result, ClientRectangle);
+            dgv.DrawToBitmap(result, dgv.Bounds);
 
             return result;
         }
@@ -621,7 +622,7 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls
 
         void EncodeSession(ComplianceSession ses, out int start, out int length)
         {
-            TimeSpan startOfDay = ses.Start - ses.Start.Date;
+            TimeSpan startOfDay = ses.Start.AddHours(-startHour).TimeOfDay;
             start = (int)Math.Round(startOfDay.TotalMinutes, MidpointRounding.AwayFromZero);
             length = (int)Math.Round(ses.Duration.TotalMinutes, MidpointRounding.AwayFromZero);
         }
@@ -828,11 +829,6 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls
                     Font oldFont = e.CellStyle.Font;
                     Font newFont = new Font(oldFont, oldFont.Style ^ FontStyle.Strikeout);
                     e.CellStyle.Font = newFont;
-
-                    if( newFont != null )
-                    {
-                        newFont.Dispose();
-                    }
                 }
             }
         }
