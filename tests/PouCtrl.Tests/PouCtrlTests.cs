@@ -77,14 +77,21 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls.Tests
             typeof(DataGridView).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grid, new object[] { args });
         }
 
-        static List<POUDay> Click(PouCtrl pou, string column, int row)
+        static void AssertIconAsksForItsReport(string column, DayFlags flag, DayFlags otherFlag, string toolTip)
         {
+            POUDay day = Day(Monday, flag);
+            PouCtrl pou = Chart(new PouCtrl(), day, Day(Monday, otherFlag));
             List<POUDay> clicked = new List<POUDay>();
             pou.OnWaveClicked += (sender, e) => clicked.Add(e.Day);
             pou.OnOximetryClicked += (sender, e) => clicked.Add(e.Day);
             DataGridView grid = Grid(pou);
-            Raise(grid, "OnCellClick", new DataGridViewCellEventArgs(grid.Columns[column].Index, row));
-            return clicked;
+
+            Assert.Equal(255, ((Bitmap)Shown(pou, column, 0)).GetPixel(8, 8).A);
+            Assert.Equal(0, ((Bitmap)Shown(pou, column, 1)).GetPixel(8, 8).A);
+            Assert.Equal(toolTip, grid[column, 0].ToolTipText);
+            Raise(grid, "OnCellClick", new DataGridViewCellEventArgs(grid.Columns[column].Index, 0));
+            Raise(grid, "OnCellClick", new DataGridViewCellEventArgs(grid.Columns[column].Index, 1));
+            Assert.Equal(new[] { day }, clicked);
         }
 
         static bool IsDark(Color c)
@@ -199,27 +206,13 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls.Tests
         [Fact]
         public void AClickOnACentralClockDaysWaveIconAsksForItsWaveform()
         {
-            POUDay clock = Day(Monday, DayFlags.CentralClock);
-            PouCtrl pou = Chart(new PouCtrl(), clock, Day(Monday, DayFlags.OximetrySession));
-
-            Assert.Equal(255, ((Bitmap)Shown(pou, "Wave", 0)).GetPixel(8, 8).A);
-            Assert.Equal(0, ((Bitmap)Shown(pou, "Wave", 1)).GetPixel(8, 8).A);
-            Assert.Equal("Waveform report available", Grid(pou)["Wave", 0].ToolTipText);
-            Assert.Equal(new[] { clock }, Click(pou, "Wave", 0));
-            Assert.Empty(Click(pou, "Wave", 1));
+            AssertIconAsksForItsReport("Wave", DayFlags.CentralClock, DayFlags.OximetrySession, "Waveform report available");
         }
 
         [Fact]
         public void AClickOnAnOximetryDaysIconAsksForItsOximetry()
         {
-            POUDay oximetry = Day(Monday, DayFlags.OximetrySession);
-            PouCtrl pou = Chart(new PouCtrl(), oximetry, Day(Monday, DayFlags.CentralClock));
-
-            Assert.Equal(255, ((Bitmap)Shown(pou, "Oximetry", 0)).GetPixel(8, 8).A);
-            Assert.Equal(0, ((Bitmap)Shown(pou, "Oximetry", 1)).GetPixel(8, 8).A);
-            Assert.Equal("Oximetry report available", Grid(pou)["Oximetry", 0].ToolTipText);
-            Assert.Equal(new[] { oximetry }, Click(pou, "Oximetry", 0));
-            Assert.Empty(Click(pou, "Oximetry", 1));
+            AssertIconAsksForItsReport("Oximetry", DayFlags.OximetrySession, DayFlags.CentralClock, "Oximetry report available");
         }
 
         [Fact]
