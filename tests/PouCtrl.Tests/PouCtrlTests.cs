@@ -128,6 +128,11 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls.Tests
             Assert.False(IsDark(DayPixel(pou, 0, 770)));
             Assert.False(IsDark(DayPixel(pou, 0, 910)));
             Assert.Equal(255, DayPixel(pou, 0, 481).A);
+
+            // A repaint formats the cell anew: the image it replaces is released, not left to pile up.
+            Image painted = (Image)Shown(pou, "Sessions", 0);
+            Shown(pou, "Sessions", 0);
+            Assert.Throws<ArgumentException>(() => painted.Width);
         }
 
         [Fact]

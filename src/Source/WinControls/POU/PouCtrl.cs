@@ -812,6 +812,17 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls
                         break;
                 }
 
+                // The image last formatted for this cell has been painted: release it for the new one.
+                if( e.Value is Image )
+                {
+                    DataGridViewCell imageCell = dgv[e.ColumnIndex, e.RowIndex];
+                    if( imageCell.Tag is Image )
+                    {
+                        ( (Image)imageCell.Tag ).Dispose();
+                    }
+                    imageCell.Tag = e.Value;
+                }
+
                 if ( ReportComplianceByBlowerTime )
                 {
                     if (blowerTime.TotalHours < MinTherapyHours)
