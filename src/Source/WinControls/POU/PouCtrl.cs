@@ -80,11 +80,8 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls
 
 
         /// <summary>
-
         /// Constructor
-
         /// </summary>
-
         public PouCtrl(bool shouldCombinePseudoSessions)
         {
             Resources.Culture = System.Globalization.CultureInfo.CurrentCulture;
