@@ -325,8 +325,7 @@ namespace Zentevik.Obtedex.ActiveReports.WinControls
         {
             Bitmap result;
 
-            Rectangle rect = ClientRectangle;
-            result = new Bitmap(rect.Width, ClientRectangle.Height);
+            result = new Bitmap(ClientRectangle.Width, ClientRectangle.Height);
 
             dgv.ClearSelection();
             DrawToBitmap(result, ClientRectangle);
